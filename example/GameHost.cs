@@ -12,9 +12,7 @@ using UnityEngine.UI;
 public static class GameHost
 {
     public static GameObject PlayerPrefab { get; private set; }
-    public static Minigame Brawl { get; private set; }
-    public static Minigame Course { get; private set; }
-
+    static Minigame Brawl, Course;
     static Transform fistPose, hitParticles, crate, ball;
     static ColorPalette palette;
     static CreditsObject credits;
@@ -63,7 +61,7 @@ public static class GameHost
             Host.Run(0.04f);
         }
         Host.Set(pad, "leftStick", Vector2.zero);
-        Host.Run(0.2f);
+        Host.Run(0.6f);
     }
 
     static Vector3 Flat(Vector3 v) => new Vector3(v.x, 0, v.z);
@@ -82,8 +80,8 @@ public static class GameHost
         Brawl = MakeMinigame("Brawl", false);
         Course = MakeMinigame("Course", true);
 
-        idle = Anim("Idle", true, Part(new Vector3(0.3f, 0.1f, 0.15f), 0.5f, 40));
-        run = Anim("Run", true, Part(new Vector3(0.3f, 0.1f, 0.35f), 0.25f, 60), Part(new Vector3(0.3f, 0.1f, -0.05f), 0.25f, 60));
+        idle = Anim("Idle", true, Part(new Vector3(0.3f, 0.1f, 0.15f), 0.5f, 60));
+        run = Anim("Run", true, Part(new Vector3(0.3f, 0.1f, 0.35f), 0.25f, 100), Part(new Vector3(0.3f, 0.1f, -0.05f), 0.25f, 100));
         jump = Anim("Jump", false, Part(new Vector3(0.35f, 0.6f, 0), 0.6f, 60));
         raiseArms = Anim("RaiseArms", true, Part(new Vector3(0.3f, 0.8f, 0.05f), 0.5f, 60));
         taunt = Anim("Taunt", false, Part(new Vector3(0.3f, 0.9f, 0.2f), 0.8f, 60));
@@ -91,21 +89,21 @@ public static class GameHost
         strike.fist = strike.trail = strike.doDamage = strike.doKnockback = true;
         strike.knockback = 3;
         strike.upKnockback = 0;
-        punch = Anim("Punch", false, strike, Part(new Vector3(0.3f, 0.1f, 0.15f), 0.15f, 60));
+        punch = Anim("Punch", false, strike, Part(new Vector3(0.3f, 0.1f, 0.15f), 0.25f, 150));
         HandAnimationPart guard = Part(new Vector3(0.15f, 0.45f, 0.35f), 0.5f, 60);
         guard.fist = true;
         block = Anim("Block", true, guard);
         HandAnimationPart reach = Part(new Vector3(0.2f, 0.2f, 0.9f), 0.8f, 80);
         reach.doGrab = reach.autoTarget = true;
-        reach.ATTargetRange = 1;
+        reach.ATTargetRange = 1.5f;
         grab = Anim("Grab", false, reach);
 
         HandAnimationPart hold = Part(new Vector3(0.3f, 0.1f, 0.3f), 0.5f, 40);
-        hold.weaponTarget = new Vector3(0.3f, 0.3f, 0.6f);
+        hold.weaponTarget = new Vector3(0.3f, 0.1f, 0.3f);
         hold.weaponSpeed = 40;
         batIdle = Anim("BatIdle", true, hold);
-        HandAnimationPart swing = Part(new Vector3(0.12f, 0.3f, 0.9f), 0.3f, 150);
-        swing.weaponTarget = new Vector3(0.1f, 0.4f, 1.4f);
+        HandAnimationPart swing = Part(new Vector3(0.2f, 0.3f, 0.5f), 0.3f, 150);
+        swing.weaponTarget = new Vector3(0.1f, 0.1f, 1.4f);
         swing.doDamage = swing.doKnockback = true;
         swing.damage = 20;
         swing.knockback = 3;
@@ -194,7 +192,7 @@ public static class GameHost
         Transform ragdoll = Make("Ragdoll", root.transform, default, layer).transform;
         GameObject hips = Make("GDR:Hips", ragdoll, new Vector3(0, 1, 0), layer);
         Body(hips, 200, 40);
-        hips.AddComponent<BoxCollider>().size = new Vector3(0.4f, 0.4f, 0.3f);
+        hips.AddComponent<BoxCollider>().size = new Vector3(0.4f, 0.6f, 0.3f);
         GameObject head = Make("GDR:Head", ragdoll, new Vector3(0, 1.6f, 0), layer);
         Body(head, 3, 40);
         head.AddComponent<SphereCollider>().radius = 0.15f;
@@ -221,7 +219,7 @@ public static class GameHost
             GameObject leg = Make("GDR:" + side + "Leg", upLeg.transform, new Vector3(0, -0.3f, 0), layer);
             leg.AddComponent<ConfigurableJoint>();
             GameObject foot = Make("GDR:" + side + "Foot", leg.transform, new Vector3(0, -0.3f, 0), layer);
-            foot.AddComponent<BoxCollider>().size = new Vector3(0.1f, 0.1f, 0.2f);
+            foot.AddComponent<BoxCollider>().size = new Vector3(0.1f, 0.24f, 0.2f);
             GameObject dust = Make("FootParticles", foot.transform, default, layer);
             dust.AddComponent<ParticleSystem>();
             dust.AddComponent<ParticleSystemRenderer>();

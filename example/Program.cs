@@ -1,5 +1,6 @@
 // The game's start: builds the game and plays a short session as two gamepads, printing what the game does.
 using System;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.UI;
@@ -57,12 +58,13 @@ public static class Program
         {
             if (Vector3.Distance(attacker.Position, victim.Position) > 1.2f) GameHost.WalkTo(pads[0], attacker, victim.Position);
             GameHost.Press(pads[0], "rightTrigger");
-            Host.Run(0.5f);
-            Say($"Punch {punches}: hit {victim.Ragdoll.hitSound.isPlaying}, player 2 active {victim.Ragdoll.IsActive}");
+            Host.Run(0.8f);
+            GameObject[] effects = GameObject.FindGameObjectsWithTag("Untagged").Where(g => g.name == "HitParticles(Clone)").ToArray();
+            Say($"Punch {punches}: {effects.Length} hit effect(s), last \"{effects.LastOrDefault()?.GetComponent<ParticleSystemRenderer>().material.name}\", player 2 active {victim.Ragdoll.IsActive}");
         }
         Say(victim.Ragdoll.IsActive
             ? "Player 2 is still standing"
-            : $"Player 2 knocked out (knockout sound {victim.Ragdoll.knockoutSound.isPlaying}, dead {victim.PlayerData.IsDead})");
+            : $"Player 2 knocked out (dead {victim.PlayerData.IsDead})");
         Host.Run(6f);
         Say($"Six seconds later: player 2 active {victim.Ragdoll.IsActive}, dead {victim.PlayerData.IsDead}");
     }
