@@ -28,10 +28,7 @@ namespace UnityEngine
         public JointDrive slerpDrive;
     }
 
-    public class ConstantForce : Behaviour
-    {
-        public Vector3 force;
-    }
+    public class ConstantForce : Behaviour { }
 
     public class Animator : Behaviour
     {
@@ -55,8 +52,6 @@ namespace UnityEngine
         Material shared;
         bool ownCopy;
 
-        public Material sharedMaterial { get => shared; set { shared = value; ownCopy = false; } }
-
         /// <summary>The renderer's own copy of its material, made on first use.</summary>
         public Material material
         {
@@ -69,7 +64,11 @@ namespace UnityEngine
                 }
                 return shared;
             }
-            set => sharedMaterial = value;
+            set
+            {
+                shared = value;
+                ownCopy = false;
+            }
         }
     }
 

@@ -83,7 +83,7 @@ namespace UnityEngine
             return default;
         }
 
-        public Component GetComponent(Type type) => components.FirstOrDefault(type.IsInstanceOfType);
+        internal Component GetComponent(Type type) => components.FirstOrDefault(type.IsInstanceOfType);
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
 
@@ -132,7 +132,6 @@ namespace UnityEngine
             get => enabledValue;
             set { if (enabledValue != value) { enabledValue = value; Engine.EnabledChanged(this); } }
         }
-        public bool isActiveAndEnabled => enabledValue && gameObject.activeInHierarchy;
     }
 
     public class MonoBehaviour : Behaviour
@@ -213,7 +212,6 @@ namespace UnityEngine
         }
 
         public Vector3 lossyScale => parentTransform is null ? localScale : Vector3.Scale(parentTransform.lossyScale, localScale);
-        public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
         public Vector3 forward => rotation * Vector3.forward;
 
         public Vector3 TransformPoint(Vector3 p)

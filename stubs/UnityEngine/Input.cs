@@ -19,8 +19,7 @@ namespace UnityEngine.InputSystem
     public class InputControl
     {
         public InputDevice device { get; }
-        public string path { get; }
-        internal InputControl(InputDevice device, string path) { this.device = device; this.path = path; }
+        internal InputControl(InputDevice device) { this.device = device; }
     }
 
     public class InputValue
@@ -168,7 +167,7 @@ namespace UnityEngine.InputSystem
             string path = "<" + device.layout + ">/" + control;
             foreach (InputAction a in enabled.ToList())
                 if (a.enabled && (a.owner == null || a.owner.Hears(device)) && a.bindings.Any(b => string.Equals(b, path, StringComparison.OrdinalIgnoreCase)))
-                    a.Change(new InputControl(device, path), value);
+                    a.Change(new InputControl(device), value);
         }
     }
 }
