@@ -5,7 +5,11 @@ using Xunit;
 
 public class FighterTests
 {
-    static float Speed(PlayerController p) => new Vector3(p.Ragdoll.Hips.GetComponent<Rigidbody>().velocity.x, 0, p.Ragdoll.Hips.GetComponent<Rigidbody>().velocity.z).magnitude;
+    static float Speed(PlayerController p)
+    {
+        Vector3 v = p.Ragdoll.Hips.GetComponent<Rigidbody>().velocity;
+        return new Vector3(v.x, 0, v.z).magnitude;
+    }
 
     static float MoveSpeedWhile(InputDevice pad, PlayerController p, string held)
     {
