@@ -229,7 +229,7 @@ public static class GameHost
         target.gameObject.AddComponent<Animator>();
         foreach (string side in new[] { "Right", "Left" })
             Make("GDR:" + side + "Leg", Make("GDR:" + side + "UpLeg", target).transform);
-        Make("Body", root.transform).AddComponent<MeshRenderer>().material = playerMaterials[0];
+        Make("Body", root.transform).AddComponent<MeshRenderer>().material = npc ? new Material("NPC") : playerMaterials[0];
 
         if (!npc)
         {

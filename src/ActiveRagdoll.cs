@@ -425,6 +425,7 @@ public class ActiveRagdoll : MonoBehaviour
     public void Kill()
     {
         SetActive(false);
+        currentHealth = 0;
         playerController?.OnDeath();
     }
 

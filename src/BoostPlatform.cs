@@ -43,7 +43,7 @@ public class BoostPlatform : TriggerPlatform
             }
             else
             {
-                transform.Translate(d.normalized * returnSpeed * Time.deltaTime);
+                transform.Translate(d.normalized * returnSpeed * Time.deltaTime, Space.World);
             }
         }
         else if (IsTriggered)

@@ -17,7 +17,7 @@ public class CountDownDisplay : MonoBehaviour
         {
             text.color = Color.red;
         }
-        // "F" prints two decimals, so 9.5 shows as "9.50s".
-        text.text = cd.Time.ToString("F") + "s";
+        // "F2" prints two decimals, so 9.5 shows as "9.50s".
+        text.text = cd.Time.ToString("F2") + "s";
     }
 }

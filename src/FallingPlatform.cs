@@ -80,6 +80,7 @@ public class FallingPlatform : TriggerPlatform
                     {
                         // Turning the component off halts every timer for good, so the platform
                         // stays scaled to zero.
+                        transform.localScale = Vector3.zero;
                         enabled = false;
                     }
                     break;

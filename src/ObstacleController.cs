@@ -36,6 +36,10 @@ public class ObstacleController : MonoBehaviour
                 // Starts 10 to 90 percent along the path so that obstacles begin out of sync.
                 transform.localPosition = Vector3.Lerp(startPos, targetPos, Random.Range(0.1f, 0.9f));
                 towardsEnd = Random.Range(0.0f, 1.0f) > 0.5f;
+                if (!towardsEnd)
+                {
+                    targetPos = startPos;
+                }
             }
         }
     }

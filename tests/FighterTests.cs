@@ -51,9 +51,10 @@ public class FighterTests
         PrimitiveController npc = Object.FindObjectOfType<PrimitiveController>();
         ActiveRagdoll npcRagdoll = npc.GetComponent<ActiveRagdoll>();
         start = npcRagdoll.Hips.position;
-        npc.inputDir = Vector3.forward;
+        npc.inputDir = Vector3.forward * 0.5f;
         Host.Run(0.5f);
-        Assert.True(npcRagdoll.Hips.position.z - start.z > 1);
+        Assert.True(npcRagdoll.Hips.position.z - start.z > 0.5f);
+        Assert.Equal(0.5f, Utility.FindChild(npc.transform, "Target").GetComponent<Animator>().GetFloat("Speed"));
     }
 
     [Fact]
@@ -76,6 +77,7 @@ public class FighterTests
 
         Host.Set(pads[0], "buttonSouth", 1f);
         Assert.False(p.Ragdoll.IsActive);
+        Host.Run(0.02f);
         Assert.True(p.Ragdoll.Hips.GetComponent<Rigidbody>().velocity.y > 1);
         Assert.True(Utility.FindChild(p.transform, "FootParticles").GetComponent<ParticleSystem>().isPlaying);
         Assert.Same(p.Ragdoll.jumpHandAnimation, right.CurrentAnimation);
@@ -292,7 +294,9 @@ public class FighterTests
         PlayerManager.Instance.SpawnSinglePlayer(0);
         Assert.NotSame(p, Play.Player(0));
         Assert.Contains(Play.Player(0).transform.position, spawns);
+        Host.Run(3.1f);
         Play.Player(0).Ragdoll.Kill();
+        Host.Run(0.04f);
         Assert.True(PlayerManager.Instance.Players[0].IsDead);
         Assert.False(Play.Player(0).Ragdoll.IsActive);
     }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
@@ -52,6 +53,14 @@ public class LevelTests
         Host.Run(1);
         Assert.True(platform.position.y - home.y > 15);
         Host.Run(3);
+        Assert.Equal(home, platform.position);
+
+        // Turned, it launches along its own up and still glides home in world space.
+        platform.rotation = Quaternion.Euler(0, 90, 0);
+        Play.StandOn(p, "BoostPlatform");
+        Host.Run(0.8f);
+        StepOff(p);
+        Host.Run(4);
         Assert.Equal(home, platform.position);
     }
 
@@ -108,7 +117,7 @@ public class LevelTests
         Host.Run(6.2f);
         Assert.False(platform.enabled);
         Host.Run(12);
-        Assert.True(platform.transform.localScale.x < 0.05f);
+        Assert.Equal(Vector3.zero, platform.transform.localScale);
     }
 
     // J19
@@ -143,6 +152,11 @@ public class LevelTests
         }
         Assert.InRange(zs.Min(), -8.01f, -7.9f);
         Assert.InRange(zs.Max(), -4.1f, -3.99f);
+        // Each copy draws its own direction, so some head back towards their start first.
+        var copies = Enumerable.Range(0, 20).Select(_ => Object.Instantiate(obstacle.gameObject).transform).ToList();
+        var before = copies.Select(t => t.localPosition.z).ToList();
+        Host.Run(0.02f);
+        Assert.Contains(copies, t => t.localPosition.z < before[copies.IndexOf(t)]);
 
         Play.Minigame("Course", 1);
         Transform sine = Play.Find("Sweeper"), gate = Play.Find("Gate");
@@ -251,6 +265,7 @@ public class LevelTests
     [Fact]
     public void CountdownShowsTheTimeLeftRedUnderTenSeconds()
     {
+        CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo("en-US");
         Play.Minigame("Brawl", 1);
         CountDown clock = Object.FindObjectOfType<CountDown>();
         Text text = clock.GetComponent<Text>();

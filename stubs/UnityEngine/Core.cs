@@ -7,6 +7,8 @@ using System.Reflection;
 
 namespace UnityEngine
 {
+    public enum Space { World, Self }
+
     public class Object
     {
         static int nextId;
@@ -224,7 +226,7 @@ namespace UnityEngine
         }
 
         /// <summary>Moves along the transform's own axes.</summary>
-        public void Translate(Vector3 translation) => position += rotation * translation;
+        public void Translate(Vector3 translation, Space relativeTo = Space.Self) => position += relativeTo == Space.World ? translation : rotation * translation;
     }
 
     [AttributeUsage(AttributeTargets.Field)]

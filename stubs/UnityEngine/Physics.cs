@@ -17,6 +17,7 @@ namespace UnityEngine
         public bool isKinematic, useGravity = true;
         public RigidbodyConstraints constraints;
         public Vector3 velocity;
+        internal Vector3 pending;
 
         public Vector3 position { get => transform.position; set => transform.position = value; }
         public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
@@ -26,10 +27,10 @@ namespace UnityEngine
             if (isKinematic) return;
             switch (mode)
             {
-                case ForceMode.Force: velocity += force / mass * Time.fixedDeltaTime; break;
-                case ForceMode.Acceleration: velocity += force * Time.fixedDeltaTime; break;
-                case ForceMode.Impulse: velocity += force / mass; break;
-                default: velocity += force; break;
+                case ForceMode.Force: pending += force / mass * Time.fixedDeltaTime; break;
+                case ForceMode.Acceleration: pending += force * Time.fixedDeltaTime; break;
+                case ForceMode.Impulse: pending += force / mass; break;
+                default: pending += force; break;
             }
         }
 
@@ -163,6 +164,8 @@ namespace UnityEngine
         {
             foreach (Rigidbody rb in Engine.Live<Rigidbody>().Where(r => !r.isKinematic).ToList())
             {
+                rb.velocity += rb.pending;
+                rb.pending = Vector3.zero;
                 rb.velocity *= 1 / (1 + rb.drag * dt);
                 rb.position += rb.velocity * dt;
             }
