@@ -225,7 +225,7 @@ namespace UnityEngine
             return Divide(Quaternion.Inverse(localRotation) * (p - localPosition), localScale);
         }
 
-        /// <summary>Moves along the transform's own axes.</summary>
+        /// <summary>Moves along the transform's own axes, or the world's.</summary>
         public void Translate(Vector3 translation, Space relativeTo = Space.Self) => position += relativeTo == Space.World ? translation : rotation * translation;
     }
 
