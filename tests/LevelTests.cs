@@ -156,7 +156,7 @@ public class LevelTests
         var copies = Enumerable.Range(0, 20).Select(_ => Object.Instantiate(obstacle.gameObject).transform).ToList();
         var before = copies.Select(t => t.localPosition.z).ToList();
         Host.Run(0.02f);
-        Assert.Contains(copies, t => t.localPosition.z < before[copies.IndexOf(t)]);
+        Assert.Contains(copies.Zip(before), c => c.First.localPosition.z < c.Second);
 
         Play.Minigame("Course", 1);
         Transform sine = Play.Find("Sweeper"), gate = Play.Find("Gate");
