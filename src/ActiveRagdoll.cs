@@ -133,11 +133,14 @@ public class ActiveRagdoll : MonoBehaviour
             // Counts down even while the body is airborne, but waking up waits until the body is
             // grounded.
             wakeupCooldown -= Time.deltaTime;
-            if (wakeupCooldown <= 0 && IsGrounded)
+            if (wakeupCooldown <= 0)
             {
-                SetActive(true);
-                // Waking up always restores full health.
+                // Waking up always restores full health; an airborne body wakes when it lands.
                 currentHealth = maxHealth;
+                if (IsGrounded)
+                {
+                    SetActive(true);
+                }
             }
         }
         // Healing

@@ -74,9 +74,9 @@ public class AudioManager : MonoBehaviour
     private void NextSong()
     {
         CurrentIngameMusicIdx++;
-        if (CurrentIngameMusicIdx >= Music.Count)
+        if (CurrentIngameMusicIdx >= Music.Count || CurrentIngameMusicIdx <= 0)
         {
-            // Wraps to 1, skipping the menu track.
+            // Wraps to 1, skipping the menu track, also when no in-game track was picked yet.
             CurrentIngameMusicIdx = 1;
         }
 

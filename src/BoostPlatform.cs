@@ -35,7 +35,7 @@ public class BoostPlatform : TriggerPlatform
         else if (isReturning)
         {
             Vector3 d = startPos - transform.position;
-            // Snaps home once within the threshold so the step cannot overshoot and jitter.
+            // The step never passes home, so it arrives and snaps home once within the threshold.
             if (d.magnitude < returnTreshold)
             {
                 isReturning = false;
@@ -43,7 +43,7 @@ public class BoostPlatform : TriggerPlatform
             }
             else
             {
-                transform.Translate(d.normalized * returnSpeed * Time.deltaTime, Space.World);
+                transform.Translate(d.normalized * Mathf.Min(returnSpeed * Time.deltaTime, d.magnitude), Space.World);
             }
         }
         else if (IsTriggered)

@@ -71,6 +71,8 @@ public class FallingPlatform : TriggerPlatform
                     currentTimeout = spawnTime;
                     break;
                 case PlatformState.Despawning:
+                    // Sets the exact zero scale, because the lerp may stop just short of it.
+                    transform.localScale = Vector3.zero;
                     if (respawnEnabled)
                     {
                         state = PlatformState.Respawning;
@@ -80,7 +82,6 @@ public class FallingPlatform : TriggerPlatform
                     {
                         // Turning the component off halts every timer for good, so the platform
                         // stays scaled to zero.
-                        transform.localScale = Vector3.zero;
                         enabled = false;
                     }
                     break;

@@ -56,7 +56,7 @@ public class ObstacleController : MonoBehaviour
         Vector3 d = targetPos - transform.localPosition;
         if (d.magnitude < TRESHOLD)
         {
-            // Snaps to the target once within 0.05 so the step cannot overshoot and oscillate.
+            // The step never passes the target, so it arrives and snaps to it once within 0.05.
             transform.localPosition = targetPos;
             if (singleTrip)
             {
@@ -75,7 +75,7 @@ public class ObstacleController : MonoBehaviour
         }
         else
         {
-            transform.localPosition += d.normalized * moveSpeed * Time.deltaTime;
+            transform.localPosition += d.normalized * Mathf.Min(moveSpeed * Time.deltaTime, d.magnitude);
         }
     }
 }

@@ -56,21 +56,19 @@ public class PickupObject : MonoBehaviour
         if (pullTimeLeft > 0 && pullTowards != null)
         {
             pullTimeLeft -= Time.deltaTime;
+            // Pull progress t goes from 0 to 1; with pullTime 0.5 and 0.2 s left, t is 0.6. The
+            // frame that ends the pull sets the targets too, and the lerps hold t at 1.
+            float t = 1 - (pullTimeLeft / pullTowards.grabObjectPullTime);
+            targetRotation = pullTowards.transform.rotation * Quaternion.Euler(handRotation);
+            rb.MoveRotation(Quaternion.Slerp(pullStartRotation, targetRotation, t));
+            
+            // Places the object so its grip point, not its pivot, lands on the hand's grab
+            // point.
+            targetPosition = pullTowards.transform.TransformPoint(pullTowards.grabObjectPosition) - (WorldGripPosition - transform.position);
+            rb.MovePosition(Vector3.Lerp(pullStartPosition, targetPosition, t));
             if (pullTimeLeft <= 0)
             {
                 FinishPull();
-            }
-            else
-            {
-                // Pull progress t goes from 0 to 1; with pullTime 0.5 and 0.2 s left, t is 0.6.
-                float t = 1 - (pullTimeLeft / pullTowards.grabObjectPullTime);
-                targetRotation = pullTowards.transform.rotation * Quaternion.Euler(handRotation);
-                rb.MoveRotation(Quaternion.Slerp(pullStartRotation, targetRotation, t));
-                
-                // Places the object so its grip point, not its pivot, lands on the hand's grab
-                // point.
-                targetPosition = pullTowards.transform.TransformPoint(pullTowards.grabObjectPosition) - (WorldGripPosition - transform.position);
-                rb.MovePosition(Vector3.Lerp(pullStartPosition, targetPosition, t));
             }
         }
     }

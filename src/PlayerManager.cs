@@ -140,11 +140,12 @@ public class PlayerManager : MonoBehaviour
     public void SpawnSinglePlayer(int id)
     {
         GameObject spawnPoints = GameObject.Find("Spawnpoints");
-        // A missing "Spawnpoints" object gives a null here, and GetChild then throws.
+        // Without spawn points it falls back to a random drop 20 units up, as SpawnPlayers does.
         Transform spawns = spawnPoints?.transform;
 
         Player player = Players[id];
-        Vector3 pos = spawns.GetChild(Random.Range(0, spawns.childCount)).position;
+        Vector3 pos = spawns != null && spawns.childCount > 0 ? spawns.GetChild(Random.Range(0, spawns.childCount)).position
+            : new Vector3(Random.Range(-10, 10), 20, Random.Range(-10, 10));
 
         // Pairs the new character with that player's device so that only its input drives it.
         PlayerInput playerInput = PlayerInput.Instantiate(playerPrefab, controlScheme: null, pairWithDevice: player.Controller);

@@ -16,28 +16,32 @@ public class SceneSelects : MonoBehaviour
 
     public void LoadPlay()
     {
-        // Listeners accumulate on the shared event, so each later click also reruns every handler
-        // added by earlier clicks.
+        // The shared event is cleared first, so a click runs only its own handler.
+        buttonEvent.RemoveAllListeners();
         buttonEvent.AddListener(() => stateManager.LoadNewGame());
         buttonEvent.Invoke();
     }
     public void LoadMainMenu() 
     {
+        buttonEvent.RemoveAllListeners();
         buttonEvent.AddListener(() => stateManager.LoadMainMenu());
         buttonEvent.Invoke();
     }
     public void LoadOptions()
     {
+        buttonEvent.RemoveAllListeners();
         buttonEvent.AddListener(() => stateManager.LoadOptions());
         buttonEvent.Invoke();
     }
     public void LoadCredits()
     {
+        buttonEvent.RemoveAllListeners();
         buttonEvent.AddListener(() => stateManager.LoadCredits());
         buttonEvent.Invoke();
     }
     public void Quit()
     {
+        buttonEvent.RemoveAllListeners();
         buttonEvent.AddListener(() => stateManager.Quit());
         buttonEvent.Invoke();
     }

@@ -146,6 +146,13 @@ public class FighterTests
         Assert.True(p.Ragdoll.IsActive);
         Assert.False(p.Ragdoll.TakeHit(99));
         Assert.True(p.Ragdoll.TakeHit(1));
+        // Knocked out in the air past its wakeup time, it wakes once it lands.
+        p.transform.position += Vector3.up * 5;
+        Host.Run(5.1f);
+        Assert.False(p.Ragdoll.IsActive);
+        p.transform.position -= Vector3.up * 5;
+        Host.Run(0.04f);
+        Assert.True(p.Ragdoll.IsActive);
 
         Play.Minigame("Course", 1);
         p = Play.Player(0);
@@ -254,6 +261,12 @@ public class FighterTests
         Assert.True(Physics.GetIgnoreCollision(hips, batCollider));
         Host.Run(0.7f);
         Assert.False(Physics.GetIgnoreCollision(hips, batCollider));
+
+        // A pull shorter than a frame still puts the grip in the hand.
+        hand.grabObjectPullTime = 0.01f;
+        Host.Set(pads[0], "buttonWest", 1f);
+        for (int i = 0; i < 100 && !hand.IsHoldingObject; i++) Host.Run(0.02f);
+        Assert.True(Vector3.Distance(hand.transform.TransformPoint(hand.grabObjectPosition), bat.WorldGripPosition) < 0.01f);
     }
 
     [Fact]

@@ -62,6 +62,14 @@ public class LevelTests
         StepOff(p);
         Host.Run(4);
         Assert.Equal(home, platform.position);
+
+        // Fast enough to step past home, it still lands there.
+        platform.GetComponent<BoostPlatform>().returnSpeed = 16;
+        Play.StandOn(p, "BoostPlatform");
+        Host.Run(0.8f);
+        StepOff(p);
+        Host.Run(4);
+        Assert.Equal(home, platform.position);
     }
 
     // J18
@@ -152,6 +160,16 @@ public class LevelTests
         }
         Assert.InRange(zs.Min(), -8.01f, -7.9f);
         Assert.InRange(zs.Max(), -4.1f, -3.99f);
+        // Fast enough to step past its end, it still stops there and turns back.
+        obstacle.moveSpeed = 7;
+        obstacle.transform.localPosition = new Vector3(-8, 0.5f, -8);
+        zs.Clear();
+        for (int i = 0; i < 100; i++)
+        {
+            Host.Run(0.02f);
+            zs.Add(obstacle.transform.localPosition.z);
+        }
+        Assert.Contains(zs.SkipWhile(z => z < -4), z => z == -8);
         // Each copy draws its own direction, so some head back towards their start first.
         var copies = Enumerable.Range(0, 20).Select(_ => Object.Instantiate(obstacle.gameObject).transform).ToList();
         var before = copies.Select(t => t.localPosition.z).ToList();
