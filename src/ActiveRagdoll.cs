@@ -117,7 +117,7 @@ public class ActiveRagdoll : MonoBehaviour
     private void Start()
     {
         // A random starting tilt makes the spawn drop look different every time.
-        hipsRb.MoveRotation(Quaternion.Euler(UnityEngine.Random.Range(0, 90), UnityEngine.Random.Range(0, 90), UnityEngine.Random.Range(0, 90)));
+        hipsRb.MoveRotation(Quaternion.Euler(Random.Range(0, 90), Random.Range(0, 90), Random.Range(0, 90)));
         if (materialOverride != null)
         {
             rend.material = materialOverride;
@@ -319,7 +319,7 @@ public class ActiveRagdoll : MonoBehaviour
                 rb.Key.drag = rb.Value.Item1;
                 // Restores the drag values recorded in Awake, so a ragdoll that has been limp
                 // regains its original damping.
-                rb.Key.angularDrag = rb.Value.Item2; ;
+                rb.Key.angularDrag = rb.Value.Item2;
             }
             else
             {

@@ -108,7 +108,7 @@ public class FallingPlatform : TriggerPlatform
                 }
                 break;
             case PlatformState.Spawning:
-                transform.localScale = Vector3.Lerp(Vector3.zero, startScale, (float)currentTimer / spawnTime);
+                transform.localScale = Vector3.Lerp(Vector3.zero, startScale, currentTimer / spawnTime);
                 break;
             case PlatformState.BeingTouched:
             case PlatformState.SingleTouched:
@@ -132,7 +132,7 @@ public class FallingPlatform : TriggerPlatform
             case PlatformState.Falling:
                 break;
             case PlatformState.Despawning:
-                transform.localScale = Vector3.Lerp(startScale, Vector3.zero, (float)currentTimer / spawnTime);
+                transform.localScale = Vector3.Lerp(startScale, Vector3.zero, currentTimer / spawnTime);
                 break;
             case PlatformState.Respawning:
                 break;

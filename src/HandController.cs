@@ -578,8 +578,7 @@ public class HandController : MonoBehaviour
             grabJoint.enablePreprocessing = false;
             grabJoint.anchor = grabObjectPosition;
             grabJoint.enableProjection = true;
-            Rigidbody rb = obj.GetComponent<Rigidbody>();
-            grabJoint.connectedBody = rb;
+            grabJoint.connectedBody = heldObjectRb;
             // A mass scale of 0.5 lets the joint treat this hand as lighter than it is.
             grabJoint.massScale = 0.5f;
             IsHoldingObject = true;

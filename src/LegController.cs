@@ -67,8 +67,7 @@ public class LegController : MonoBehaviour
     {
         if (driveEnabled)
         {
-            var kvPairs = animationData.ToList();
-            foreach (var kvPair in kvPairs)
+            foreach (var kvPair in animationData)
             {
                 var matchingTarget = kvPair.Key;
                 var jointData = kvPair.Value;

@@ -150,7 +150,7 @@ public class PickupObject : MonoBehaviour
 
         // A held object hits when its hand can still hit; a thrown one hits once no matter what
         // its owner is doing.
-        if ((isProjectile || (currentHand != null && (currentHand.CanDoDamage || currentHand.CanDoKnockback))))
+        if (isProjectile || (currentHand != null && (currentHand.CanDoDamage || currentHand.CanDoKnockback)))
         {
             Transform rootTransform = Utility.FindParentByTag(coll.transform, "Player");
             if (rootTransform != null)

@@ -1,6 +1,5 @@
+using UnityEngine;
 using UnityEngine.InputSystem;
-
-using UnityT = UnityEngine.Transform;
 
 /// <summary>
 /// Pairs one input device with a character and tracks per-match ready and dead state.
@@ -21,7 +20,7 @@ public class Player
     public string Name { get; set; }
     public InputDevice Controller { get; set; }
 
-    public UnityT Character { get; set; }
+    public Transform Character { get; set; }
 
     public PlayerController PlayerController { get; set; }
 }

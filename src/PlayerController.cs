@@ -71,7 +71,7 @@ public class PlayerController : MonoBehaviour
         Vector3 finalInput = new Vector3(newLeftStickInput.x, 0, newLeftStickInput.y);
         // A fully pushed stick always gives a unit direction, even when the camera looks steeply
         // down and flatForward is short. Partial tilt keeps its smaller length for slow movement.
-        if (new Vector2(leftStickInput.x, leftStickInput.y).magnitude >= 0.99f)
+        if (leftStickInput.magnitude >= 0.99f)
             finalInput.Normalize();
 
         Ragdoll.SetInputDirection(finalInput);

@@ -150,7 +150,7 @@ public class PlayerManager : MonoBehaviour
         // Pairs the new character with that player's device so that only its input drives it.
         PlayerInput playerInput = PlayerInput.Instantiate(playerPrefab, controlScheme: null, pairWithDevice: player.Controller);
         Transform playerCharacter = playerInput.transform;
-        playerCharacter.transform.position = pos;
+        playerCharacter.position = pos;
 
         PlayerController playerController = playerCharacter.GetComponent<PlayerController>();
         playerController.PlayerData = player;
@@ -184,7 +184,7 @@ public class PlayerManager : MonoBehaviour
 
             PlayerInput playerInput = PlayerInput.Instantiate(playerPrefab, controlScheme: null, pairWithDevice: player.Controller);
             Transform playerCharacter = playerInput.transform;
-            playerCharacter.transform.position = pos;
+            playerCharacter.position = pos;
 
             PlayerController playerController = playerCharacter.GetComponent<PlayerController>();
             playerController.PlayerData = player;

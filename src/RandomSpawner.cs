@@ -41,14 +41,14 @@ public class RandomSpawner : MonoBehaviour
                 Vector3 halfSize = size / 2;
                 // Uniform inside a box centred on this object. For example, size (10,0,4) gives x
                 // in -5..5, y 0 and z in -2..2.
-                Vector3 spawnPosition = (base.transform.position + new Vector3
+                Vector3 spawnPosition = transform.position + new Vector3
                 (
                     Random.Range(-halfSize.x, halfSize.x),
                     Random.Range(-halfSize.y, halfSize.y),
                     Random.Range(-halfSize.z, halfSize.z)
-                ));
+                );
 
-                Transform spawnedPrefab = Instantiate(randomPrefab, spawnPosition, randomRotation ? Random.rotation : Quaternion.identity, base.transform);
+                Transform spawnedPrefab = Instantiate(randomPrefab, spawnPosition, randomRotation ? Random.rotation : Quaternion.identity, transform);
 
                 Renderer rend = spawnedPrefab.GetComponent<Renderer>();
                 if (randomColors != null && rend != null)
@@ -77,7 +77,7 @@ public class RandomSpawner : MonoBehaviour
 
     private void OnDrawGizmosSelected()
     {
-        Gizmos.DrawWireCube(base.transform.position, size);
+        Gizmos.DrawWireCube(transform.position, size);
     }
 
     Transform GetRandomPrefab()
