@@ -315,66 +315,66 @@ public class HandController : MonoBehaviour
         {
             var cubeSize = Vector3.one * 0.1f;
 
-            var parent = Ragdoll.Hips;
-            Vector3 hitbox = Vector3.zero;
+            var hips = Ragdoll.Hips;
+            Vector3 handTarget = Vector3.zero;
             int idx = 0;
-            var parentPos = hitbox;
-            var prevPos = hitbox;
-            var weaponPrevPos = hitbox;
+            var weaponTarget = Vector3.zero;
+            var prevPos = Vector3.zero;
+            var weaponPrevPos = Vector3.zero;
             foreach (HandAnimationPart part in CurrentAnimation.animationParts)
             {
                 if (part.target != Vector3.zero)
                 {
-                    hitbox = part.target;
-                    parentPos = part.weaponTarget;
+                    handTarget = part.target;
+                    weaponTarget = part.weaponTarget;
                     if (isLeft)
                     {
-                        hitbox.x *= -1;
-                        parentPos.x *= -1;
+                        handTarget.x *= -1;
+                        weaponTarget.x *= -1;
                         if (part.invertLeftZ)
                         {
-                            hitbox.z *= -1;
-                            parentPos.z *= -1;
+                            handTarget.z *= -1;
+                            weaponTarget.z *= -1;
                         }
                     }
-                    var tpPos = parent.TransformPoint(hitbox);
+                    var worldHandTarget = hips.TransformPoint(handTarget);
                     
-                    var tpWeaponPos = parent.TransformPoint(parentPos);
+                    var worldWeaponTarget = hips.TransformPoint(weaponTarget);
                     if (idx >= nextPartIdx)
                     {
-                        Gizmos.DrawCube(tpPos, cubeSize);
+                        Gizmos.DrawCube(worldHandTarget, cubeSize);
                     }
                     else
                     {
-                        Gizmos.DrawWireCube(tpPos, cubeSize);
+                        Gizmos.DrawWireCube(worldHandTarget, cubeSize);
                     }
                     
                     // prevPos starts at zero, so the path starts from the first target without a
                     // line leading to it.
                     if (prevPos != Vector3.zero)
                     {
-                        Gizmos.DrawLine(prevPos, tpPos);
-                        prevPos = tpPos;
+                        Gizmos.DrawLine(prevPos, worldHandTarget);
+                        prevPos = worldHandTarget;
                     }
 
                     
                     
-                    if (parentPos != Vector3.zero)
+                    if (weaponTarget != Vector3.zero)
                     {
                         if (idx >= nextPartIdx)
                         {
-                            Gizmos.DrawCube(tpWeaponPos, cubeSize);
+                            Gizmos.DrawCube(worldWeaponTarget, cubeSize);
                         }
                         else
                         {
-                            Gizmos.DrawWireCube(tpWeaponPos, cubeSize);
+                            Gizmos.DrawWireCube(worldWeaponTarget, cubeSize);
                         }
 
                         if (weaponPrevPos != Vector3.zero)
                         {
-                            Gizmos.DrawLine(weaponPrevPos, tpWeaponPos);
+                            Gizmos.DrawLine(weaponPrevPos, worldWeaponTarget);
                         }
-                        weaponPrevPos = tpWeaponPos;
+                        weaponPrevPos = worldWeaponTarget;
                     }
 
                     if (idx == nextPartIdx - 1 && part.autoTarget)
@@ -385,7 +385,7 @@ public class HandController : MonoBehaviour
                             if (weaponAutoTargetPos != Vector3.zero)
                             {
                                 Gizmos.DrawWireCube(weaponAutoTargetPos, cubeSize * 4);
-                                Debug.DrawLine(tpWeaponPos, weaponAutoTargetPos, Color.red);
+                                Debug.DrawLine(worldWeaponTarget, weaponAutoTargetPos, Color.red);
                                 // Returns early once an autotarget is shown, so later parts and
                                 // the throw point are not drawn.
                                 return;
@@ -397,7 +397,7 @@ public class HandController : MonoBehaviour
                             if (autoTargetPos != Vector3.zero)
                             {
                                 Gizmos.DrawWireCube(autoTargetPos, cubeSize * 4);
-                                Debug.DrawLine(tpPos, autoTargetPos, Color.red);
+                                Debug.DrawLine(worldHandTarget, autoTargetPos, Color.red);
                                 return;
                             }
                         }
@@ -410,10 +410,10 @@ public class HandController : MonoBehaviour
                         {
                             throwTowards.x *= -1;
                         }
-                        Gizmos.DrawSphere(parent.TransformPoint(throwTowards), 0.2f);
+                        Gizmos.DrawSphere(hips.TransformPoint(throwTowards), 0.2f);
                     }
                     
-                    prevPos = tpPos;
+                    prevPos = worldHandTarget;
                 }
                 
                 idx++;

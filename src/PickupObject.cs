@@ -156,12 +156,12 @@ public class PickupObject : MonoBehaviour
             if (rootTransform != null)
             {
                 ActiveRagdoll ragdoll = rootTransform.GetComponent<ActiveRagdoll>();
-                HandController details = isProjectile ? projectileOwner : currentHand;
-                if (ragdoll != details.Ragdoll)
+                HandController hittingHand = isProjectile ? projectileOwner : currentHand;
+                if (ragdoll != hittingHand.Ragdoll)
                 {
                     if (isProjectile)
                     {
-                        details.HitRagdoll(rootTransform, rb.velocity, coll.contacts[0].point, coll.contacts[0].normal, (int)(projectileDamage * damageMultiplier), projectileKnockback * knockbackMultiplier);
+                        hittingHand.HitRagdoll(rootTransform, rb.velocity, coll.contacts[0].point, coll.contacts[0].normal, (int)(projectileDamage * damageMultiplier), projectileKnockback * knockbackMultiplier);
                         // Turned off after one player hit, so a thrown object cannot hit twice.
                         isProjectile = false;
                     }
@@ -169,7 +169,7 @@ public class PickupObject : MonoBehaviour
                     {
                         // Uses the velocity at the force point, so a swing's tip speed sets the
                         // knockback direction.
-                        details.HitRagdollMultiplied(rootTransform, rb.GetPointVelocity(WorldForcePosition), coll.contacts[0].point, coll.contacts[0].normal, damageMultiplier, knockbackMultiplier);
+                        hittingHand.HitRagdollMultiplied(rootTransform, rb.GetPointVelocity(WorldForcePosition), coll.contacts[0].point, coll.contacts[0].normal, damageMultiplier, knockbackMultiplier);
                     }
                 }
             }
