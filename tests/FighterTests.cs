@@ -25,7 +25,6 @@ public class FighterTests
 
     static GameObject[] HitEffects => GameObject.FindGameObjectsWithTag("Untagged").Where(g => g.name == "HitParticles(Clone)").ToArray();
 
-    // J8
     [Fact]
     public void StickMovesAndTurnsTheCharacterRelativeToTheCamera()
     {
@@ -67,7 +66,6 @@ public class FighterTests
         Assert.Equal(p.Ragdoll.blockingWalkSpeed / 40, MoveSpeedWhile(pads[0], p, "leftShoulder"), 1);
     }
 
-    // J9
     [Fact]
     public void GroundedJumpGoesLimpUpwardWithDustArmsAndSoundAndTauntJumpsToo()
     {
@@ -94,7 +92,6 @@ public class FighterTests
         Assert.Same(p.taunt1Animation, left.CurrentAnimation);
     }
 
-    // J10
     [Fact]
     public void PunchesHitOncePerSwingBufferWhileBusyAndKnockOut()
     {
@@ -132,7 +129,6 @@ public class FighterTests
         Assert.Equal("Player 1", npc.GetMaterial().name);
     }
 
-    // J11
     [Fact]
     public void KnockedOutFighterGoesLimpAndWakesAtFullHealthUnlessKnockoutsKill()
     {
@@ -190,7 +186,6 @@ public class FighterTests
         Assert.True(victim.Ragdoll.TakeHit(1));
     }
 
-    // J12
     [Fact]
     public void BlockRaisesTheGuardUntilReleased()
     {
@@ -204,7 +199,6 @@ public class FighterTests
         Assert.False(hand.InAnimation);
     }
 
-    // J13
     [Fact]
     public void GrabHoldsAnotherCharacterByABreakableJointUntilReleased()
     {
@@ -233,7 +227,6 @@ public class FighterTests
         return Play.Hand(p, "Left").HeldObject;
     }
 
-    // J14
     [Fact]
     public void PickupIsPulledIntoTheHandPlaysItsAnimationsAndIsThrown()
     {
@@ -290,7 +283,6 @@ public class FighterTests
         Assert.True(victim.Ragdoll.TakeHit(1));
     }
 
-    // J15
     [Fact]
     public void FallenOrRespawningCharactersComeBackAtASpawnPoint()
     {

@@ -17,7 +17,6 @@ public class LevelTests
 
     static void StepOff(PlayerController p) => p.transform.position = new Vector3(-4, 0, 4);
 
-    // J16
     [Fact]
     public void TriggerPlatformSeesPlayersAboveAndCarriesThem()
     {
@@ -38,7 +37,6 @@ public class LevelTests
         Assert.Null(p.transform.parent);
     }
 
-    // J17
     [Fact]
     public void BoostPlatformWigglesLaunchesAndGlidesHome()
     {
@@ -72,7 +70,6 @@ public class LevelTests
         Assert.Equal(home, platform.position);
     }
 
-    // J18
     [Fact]
     public void FallingPlatformGrowsWigglesFallsShrinksAndRespawns()
     {
@@ -128,7 +125,6 @@ public class LevelTests
         Assert.Equal(Vector3.zero, platform.transform.localScale);
     }
 
-    // J19
     [Fact]
     public void ShrinkingPlatformShrinksOnlyWhileOccupiedAndVanishes()
     {
@@ -145,7 +141,6 @@ public class LevelTests
         Assert.False(platform.gameObject.activeSelf);
     }
 
-    // J20
     [Fact]
     public void ObstaclesMoveBackAndForthOrAlongASine()
     {
@@ -190,7 +185,6 @@ public class LevelTests
 
     static List<Transform> Spawned(RandomSpawner spawner) => spawner.transform.Cast<Transform>().ToList();
 
-    // J21
     [Fact]
     public void RandomSpawnerSpawnsColouredScaledPrefabsInItsBoxUpToItsLimit()
     {
@@ -225,7 +219,6 @@ public class LevelTests
         Assert.All(Spawned(spawner).Skip(before + 1), t => Assert.Equal("Crate(Clone)", t.name));
     }
 
-    // J22
     [Fact]
     public void ItemSpawnerButtonsSpawnTheirPrefab()
     {
@@ -241,7 +234,6 @@ public class LevelTests
         Assert.Equal("Crate(Clone)", spawner.GetChild(1).name);
     }
 
-    // J23
     [Fact]
     public void ObjectsGrowInAfterADelayOrShrinkAwayAndAreDestroyed()
     {
@@ -263,7 +255,6 @@ public class LevelTests
         Assert.Null(GameObject.Find("Ramp"));
     }
 
-    // J24
     [Fact]
     public void DecorationGetsPaletteColoursWholeSubtreesAlike()
     {
@@ -279,7 +270,6 @@ public class LevelTests
         }
     }
 
-    // J25
     [Fact]
     public void CountdownShowsTheTimeLeftRedUnderTenSeconds()
     {

@@ -8,7 +8,6 @@ public class LobbyTests
 {
     static int ShownBoxes => GameObject.FindGameObjectWithTag("PlayerSpaceContainer").GetComponentsInChildren<Outline>().Length;
 
-    // J5
     [Fact]
     public void MusicSelectionStepsTracksFromThePlayersOwnPadPastHalfDeflection()
     {
@@ -39,7 +38,6 @@ public class LobbyTests
         Assert.Equal(first, Play.Music);
     }
 
-    // J6
     [Fact]
     public void EachNewPadJoinsOnceWithACharacterAndABox()
     {
@@ -74,7 +72,6 @@ public class LobbyTests
         Assert.Empty(PlayerManager.Instance.Players);
     }
 
-    // J7
     [Fact]
     public void ReadyPlayersStartARandomMinigameOneSecondLater()
     {

@@ -4,7 +4,6 @@ using Xunit;
 
 public class MenuTests
 {
-    // J1
     [Fact]
     public void MenuButtonsOpenTheirScreensAndQuitEndsTheGame()
     {
@@ -32,7 +31,6 @@ public class MenuTests
         Assert.False(Host.Run(0.02f));
     }
 
-    // J2
     [Fact]
     public void VolumeSliderShowsTheVolumeAndStepsItTowardTheSlider()
     {
@@ -53,7 +51,6 @@ public class MenuTests
         Assert.Equal(9, GameObject.Find("VolumeSlider").GetComponent<Slider>().value, 3);
     }
 
-    // J3
     [Fact]
     public void CreditsLabelNamesAssetArtistAndUrlAndHidesWithoutAsset()
     {
@@ -66,7 +63,6 @@ public class MenuTests
         Assert.False(empty.activeSelf);
     }
 
-    // J4
     [Fact]
     public void MenuTrackLoopsAndInGameTracksFollowEachOther()
     {
