@@ -161,7 +161,7 @@ public class FighterTests
     [Fact]
     public void HealthRules()
     {
-        InputDevice[] pads = Play.Lobby(1);
+        Play.Lobby(1);
         ActiveRagdoll fighter = Play.Player(0).Ragdoll;
         // Hits during the knockout that every character spawns in deal no damage.
         Assert.False(fighter.TakeHit(100));
@@ -267,7 +267,7 @@ public class FighterTests
     {
         InputDevice[] pads = Play.Minigame("Brawl", 2);
         PlayerController p = Play.Player(0), victim = Play.Player(1);
-        PickupObject bat = PickUpBat(pads[0], p);
+        PickUpBat(pads[0], p);
         GameHost.WalkTo(pads[0], p, victim.Position);
         GameHost.Press(pads[0], "leftTrigger");
         Host.Run(0.8f);

@@ -173,7 +173,6 @@ public class LevelTests
 
         Play.Minigame("Course", 1);
         Transform sine = Play.Find("Sweeper"), gate = Play.Find("Gate");
-        ObstacleController sweeper = sine.GetComponent<ObstacleController>();
         Host.Run(0.04f);
         Assert.Equal(-2 + 4 * (Mathf.Sin(Time.time * 2) / 2 + 0.5f), sine.localPosition.z, 2);
         Host.Run(1.5f);

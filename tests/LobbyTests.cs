@@ -41,7 +41,7 @@ public class LobbyTests
     [Fact]
     public void EachNewPadJoinsOnceWithACharacterAndABox()
     {
-        InputDevice[] pads = Play.Lobby(1);
+        Play.Lobby(1);
         Transform firstCharacter = PlayerManager.Instance.Players[0].Character;
         Assert.Equal(1, ShownBoxes);
 
