@@ -144,8 +144,7 @@ public class PlayerManager : MonoBehaviour
         Transform spawns = spawnPoints?.transform;
 
         Player player = Players[id];
-        Vector3 pos = spawns != null && spawns.childCount > 0 ? spawns.GetChild(Random.Range(0, spawns.childCount)).position
-            : new Vector3(Random.Range(-10, 10), 20, Random.Range(-10, 10));
+        Vector3 pos = spawns != null && spawns.childCount > 0 ? spawns.GetChild(Random.Range(0, spawns.childCount)).position : RandomDropPosition();
 
         // Pairs the new character with that player's device so that only its input drives it.
         PlayerInput playerInput = PlayerInput.Instantiate(playerPrefab, controlScheme: null, pairWithDevice: player.Controller);
@@ -179,7 +178,7 @@ public class PlayerManager : MonoBehaviour
             }
             else
             {
-                pos = new Vector3(Random.Range(-10, 10), 20, Random.Range(-10, 10));
+                pos = RandomDropPosition();
             }
 
             PlayerInput playerInput = PlayerInput.Instantiate(playerPrefab, controlScheme: null, pairWithDevice: player.Controller);
@@ -195,6 +194,11 @@ public class PlayerManager : MonoBehaviour
             playerController.RegisterInput(playerInput);
         }
 
+    }
+
+    private static Vector3 RandomDropPosition()
+    {
+        return new Vector3(Random.Range(-10, 10), 20, Random.Range(-10, 10));
     }
 
     /// <summary>
